@@ -84,6 +84,13 @@ namespace Selnevio.Common.Api.Client
             return serviceType.GetChannelManager().GetApi<Api>();
         }
         /// <summary>
+        /// 获取基础服务的接口实例
+        /// </summary>
+        public static Api GetApi<Api>() where Api : class
+        {
+            return ServiceType.Basics.GetApi<Api>();
+        }
+        /// <summary>
         /// 关闭api实例
         /// </summary>
         public static void Close<Api>(this Api api) where Api : class

@@ -13,5 +13,15 @@ namespace Selnevio.Common.Api.Client
         /// </summary>
         AppUpdate, ResourceService
         , WxDkService
+        /// <summary>
+        /// 更新服务的根（UpdateHelper）
+        /// </summary>
+        , PERMISSION
+        , Server_App, Server_Task, Server_Pms_WebApi, AnqiaoDesktop
+        , None = -1
+        /// <summary>
+        /// 基础服务：Basecs 的全名
+        /// </summary>
+        , Basics = Basecs
     }
 }

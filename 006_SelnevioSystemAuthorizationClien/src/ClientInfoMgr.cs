@@ -70,9 +70,10 @@ namespace Selnevio.SystemAuthorization.Client
         static ClientInfo Get(ClientInofType clientInofType = ClientInofType.Normal)
         {
             ClientInfo rlt = null;
+            int id = (int)clientInofType;
             using (var db = LiteDb)
             {
-                rlt = db.GetCollection<ClientInfo>().FindOne(o => o.Id == (int)clientInofType);
+                rlt = db.GetCollection<ClientInfo>().FindOne(o => o.Id == id);
                 db.Dispose();
             }
             return rlt;
@@ -517,7 +518,7 @@ namespace Selnevio.SystemAuthorization.Client
                 using (var db = LiteDb)
                 {
                     var colct = db.GetCollection<CompanyDepInfo>();
-                    colct.Delete(t => true);
+                    colct.DeleteMany(t => true);
                     colct.Insert(rlt);
                     db.Dispose();
                 }

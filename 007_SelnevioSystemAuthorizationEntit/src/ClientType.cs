@@ -17,5 +17,9 @@ namespace Selnevio.SystemAuthorization.Entities
         /// 微信打卡客户端
         /// </summary>
         WxDkXcx = 5,
+        /// <summary>
+        /// 基础数据交换（授权窗口）
+        /// </summary>
+        BasisExchange = 6,
     }
 }

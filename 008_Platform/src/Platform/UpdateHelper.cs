@@ -21,9 +21,7 @@ using System.Reflection;
 using GenerateTool;
 using Platform.Properties;
 using SevenZip;
-using PlatformNotify;
 using Selnevio.SystemAuthorization.Client;
-using Selnevio.SystemAuthorization.ClientAccess;
 
 namespace Platform
 {

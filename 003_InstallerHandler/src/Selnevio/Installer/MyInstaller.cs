@@ -214,7 +214,7 @@ namespace Selnevio.Installer
             string certfile = Path.Combine(baseDir, "selnevio.cer");
             if (File.Exists(certfile))
             {
-                X509Certificate2 cert = new X509Certificate2(Context.Parameters["targetdir"] + "\\Bin\\SolveTor.cer");
+                X509Certificate2 cert = new X509Certificate2(certfile);
                 if (cert != null)
                 {
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
