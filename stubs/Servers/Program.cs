@@ -14,7 +14,7 @@ using Selnevio.SystemAuthorization.Api;
 
 namespace StubServers
 {
-    static class Program
+    public static class Program
     {
         static int Main(string[] args)
         {
@@ -37,15 +37,34 @@ namespace StubServers
             update.AddServiceEndpoint(typeof(IUpdateSer), binding, typeof(IUpdateSer).FullName + ".svc");
             update.Open();
 
+            ServePackages(packageRoot, packageDir);
+            Console.WriteLine($"licence service (refuses) at {basicRoot}, update service at {updateRoot} over {folder}, packages at {packageRoot}");
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        /// <summary>
+        /// Serves the zip files of packageDir at packageRoot + "packages/".
+        /// </summary>
+        public static HttpListener ServePackages(string packageRoot, string packageDir)
+        {
             var packages = new HttpListener();
             packages.Prefixes.Add(packageRoot + "packages/");
             packages.Start();
-            Console.WriteLine($"licence service (refuses) at {basicRoot}, update service at {updateRoot} over {folder}, packages at {packageRoot}");
-            while (true)
+            new Thread(() =>
             {
-                var context = packages.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => servePackage(context, packageDir));
-            }
+                while (packages.IsListening)
+                {
+                    try
+                    {
+                        var context = packages.GetContext();
+                        ThreadPool.QueueUserWorkItem(_ => servePackage(context, packageDir));
+                    }
+                    catch (HttpListenerException) { }
+                    catch (ObjectDisposedException) { }
+                }
+            }) { IsBackground = true }.Start();
+            return packages;
         }
 
         private static void servePackage(HttpListenerContext context, string packageDir)
