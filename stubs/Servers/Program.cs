@@ -53,15 +53,18 @@ namespace StubServers
             packages.Start();
             new Thread(() =>
             {
-                while (packages.IsListening)
+                while (true)
                 {
+                    HttpListenerContext context;
                     try
                     {
-                        var context = packages.GetContext();
-                        ThreadPool.QueueUserWorkItem(_ => servePackage(context, packageDir));
+                        context = packages.GetContext();
                     }
-                    catch (HttpListenerException) { }
-                    catch (ObjectDisposedException) { }
+                    catch (Exception)
+                    {
+                        return; // closed
+                    }
+                    ThreadPool.QueueUserWorkItem(_ => servePackage(context, packageDir));
                 }
             }) { IsBackground = true }.Start();
             return packages;

@@ -33,10 +33,11 @@ namespace Security.Tests
             return dir;
         }
 
-        /// <summary>Deletes the stored client info and update ini.</summary>
+        /// <summary>Empties the data folder (stored client info, update ini), leaving it as the licence check does.</summary>
         public static void ResetData()
         {
             if (Directory.Exists(EnvironmentPath.LocalDataPath)) Directory.Delete(EnvironmentPath.LocalDataPath, true);
+            Directory.CreateDirectory(EnvironmentPath.LocalDataPath);
         }
 
         public static ServiceHost Host<TContract>(object service, string root)
