@@ -71,6 +71,8 @@ namespace Platform.Notify {
 					lock (obj_lock) {
 						if (progesBar == null) {
 							progesBar = new FrmBarMessage();
+							// The window is made here, on the UI thread, so calls before ShowDialog runs are invoked onto it.
+							var handle = progesBar.Handle;
 							progesBar.CloseId = closeId;
 							progesBar.label1.Text = msg;
 							progesBar.progressBar1.Maximum = maximum;
