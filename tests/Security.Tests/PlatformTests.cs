@@ -47,6 +47,7 @@ namespace Security.Tests
         {
             Environment.CurrentDirectory = oldDirectory;
             foreach (var item in Enumerable.Reverse(running)) item.Dispose();
+            FrmBarMessage.CloseProcessBar();
         }
 
         /// <summary>The update stand-in on UpdateService and PackageService; wrap may change its answers.</summary>
@@ -58,18 +59,19 @@ namespace Security.Tests
             running.Add(new Disposer(() => { host.Close(); packages.Close(); }));
         }
 
-        UiThread MainForm()
-        {
-            var ui = new UiThread(() => new FrmMain());
-            running.Add(ui);
-            return ui;
-        }
+        static Form MainForm() => TestSupport.MainForm;
 
         /// <summary>The UpdateHelper that Program.Main makes; its members are called as Main calls them.</summary>
         dynamic NewUpdateHelper()
         {
             var helper = Activator.CreateInstance(typeof(FrmMain).Assembly.GetType("Platform.UpdateHelper"));
-            running.Add((IDisposable)helper);
+            running.Add(new Disposer(() =>
+            {
+                // BackGroundCheck's loop ends within one round after Dispose.
+                var task = TestSupport.Field<Task>(helper, "task");
+                ((IDisposable)helper).Dispose();
+                task?.Wait(15000);
+            }));
             return new Caller(helper);
         }
 
@@ -165,23 +167,22 @@ namespace Security.Tests
         public void A_newer_application_adds_the_tray_menu_entries_that_open_their_URL()
         {
             StartUpdateService(new Version(99, 0));
-            var ui = MainForm();
+            var main = MainForm();
             NewUpdateHelper().FistCheck(0, true);
             var url = TestSupport.WaitFor(() => ClientInfoMgr.NewExeDownLoadWebUrl);
             Assert.Equal(PackageRoot + "download/Platform-99.0.exe", url);
 
-            var menu = TestSupport.Field<NotifyIcon>(ui.Form, "notifyIcon").ContextMenuStrip;
-            var items = TestSupport.WaitFor(() => TestSupport.On(ui.Form, () => menu.Items.Count == 2 ? menu.Items.Cast<ToolStripItem>().ToArray() : null));
+            var menu = TestSupport.Field<NotifyIcon>(main, "notifyIcon").ContextMenuStrip;
+            var items = TestSupport.WaitFor(() => TestSupport.On(main, () => menu.Items.Count == 2 ? menu.Items.Cast<ToolStripItem>().ToArray() : null));
             Assert.Equal(new[] { "下载新应用", "打开官网" }, items.Select(t => t.Text));
-            TestSupport.On(ui.Form, () => items[0].PerformClick());
+            TestSupport.On(main, () => items[0].PerformClick());
             Assert.Contains(url, TestSupport.WaitFor(() => File.Exists("explorer.log") ? File.ReadAllText("explorer.log") : null));
         }
 
         [Fact]
         public void Progress_bar_shows_updates_and_closes_only_for_its_own_id()
         {
-            FrmBarMessage.CloseProcessBar(); // a bar that an earlier test's UpdateHelper left open
-            var ui = MainForm();
+            var main = MainForm();
             FrmBarMessage.ShowProcessBar("first", 1, 10, "id1");
             var bar = TestSupport.OpenForm<FrmBarMessage>();
             var label = bar.Controls.OfType<Label>().Single();
@@ -194,7 +195,7 @@ namespace Security.Tests
             Assert.True(TestSupport.On(bar, () => bar.Visible));
             int thread = 0;
             FrmBarMessage.InvokeAct(() => thread = Thread.CurrentThread.ManagedThreadId);
-            Assert.Equal(TestSupport.On(ui.Form, () => Thread.CurrentThread.ManagedThreadId), thread);
+            Assert.Equal(TestSupport.On(main, () => Thread.CurrentThread.ManagedThreadId), thread);
 
             FrmBarMessage.CloseProcessBar("id1");
             TestSupport.WaitFor(() => bar.IsDisposed || !bar.Visible);

@@ -60,6 +60,26 @@ namespace Security.Tests
             return TestAuthorization.Instance;
         }
 
+        static readonly Lazy<Form> mainForm = new Lazy<Form>(() =>
+        {
+            Form form = null;
+            var shown = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                form = new Platform.FrmMain();
+                form.Shown += (s, e) => shown.Set();
+                Application.Run(form);
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            Assert.True(shown.Wait(TimeSpan.FromSeconds(30)));
+            return form;
+        });
+
+        /// <summary>Platform's main form, running its message loop for the whole run as Main's Application.Run does.</summary>
+        public static Form MainForm => mainForm.Value;
+
         public static T WaitFor<T>(Func<T> probe, int seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
@@ -82,38 +102,6 @@ namespace Security.Tests
 
         public static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
-    }
-
-    /// <summary>A form running its own message loop on an STA thread, as Application.Run does in Main.</summary>
-    sealed class UiThread : IDisposable
-    {
-        public Form Form { get; private set; }
-        readonly Thread thread;
-
-        public UiThread(Func<Form> create)
-        {
-            var shown = new ManualResetEventSlim();
-            thread = new Thread(() =>
-            {
-                Form = create();
-                Form.Shown += (s, e) => shown.Set();
-                Application.Run(Form);
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            Assert.True(shown.Wait(TimeSpan.FromSeconds(30)));
-        }
-
-        public void Dispose()
-        {
-            foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToArray())
-            {
-                try { form.Invoke((Action)form.Close); } catch (InvalidOperationException) { }
-            }
-            Form.Invoke((Action)Form.Close);
-            thread.Join(10000);
-        }
     }
 
     /// <summary>The tests' own licence service: it answers what the test sets, and records the logins.</summary>
