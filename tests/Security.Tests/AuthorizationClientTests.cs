@@ -85,22 +85,23 @@ namespace Security.Tests
         public void ChangeAuthCode_reports_refused_and_unreachable_codes_closes_and_stores_an_accepted_one()
         {
             TestSupport.ResetData();
-            var auth = TestSupport.Authorization();
+            TestSupport.Authorization();
             var result = OnSta(ClientInfoMgr.ChangeAuthCode);
             var form = TestSupport.OpenForm<FrmSystemAuthorization>();
             var txtCode = TestSupport.Field<TextBox>(form, "txtCode");
             var btnVerify = TestSupport.Field<Button>(form, "btnVerify");
             Assert.Equal("", TestSupport.On(form, () => txtCode.Text));
 
-            TestSupport.On(form, () => txtCode.Text = "bad");
-            btnVerify.BeginInvoke((Action)btnVerify.PerformClick);
-            Assert.Equal("公司账号无效！", MessageShown());
-            TestSupport.On(form, () => txtCode.Text = " ");
-            btnVerify.BeginInvoke((Action)btnVerify.PerformClick);
-            Assert.Equal("公有服务无效！", MessageShown());
+            string verify(string code)
+            {
+                TestSupport.On(form, () => txtCode.Text = code);
+                btnVerify.BeginInvoke((Action)btnVerify.PerformClick);
+                return MessageShown();
+            }
+            Assert.Equal("公司账号无效！", verify("bad"));
+            Assert.Equal("公有服务无效！", verify(" "));
             TestSupport.Authorization(running: false);
-            btnVerify.BeginInvoke((Action)btnVerify.PerformClick);
-            Assert.Equal("网络异常！", MessageShown());
+            Assert.Equal("网络异常！", verify(" "));
 
             Click(TestSupport.Field<PictureBox>(form, "btn_close"));
             Assert.False(result.Result);

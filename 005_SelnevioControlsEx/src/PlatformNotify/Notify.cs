@@ -111,14 +111,15 @@ namespace Selnevio.Controls.PlatformNotify
         /// </summary>
         public static Task FlashIcon(NotifyIcon notifyIcon)
         {
+            if (notifyIcon == null) return Task.FromResult(0);
             return Task.Factory.StartNew(() =>
             {
-                for (int i = 0; i < 20 && notifyIcon != null; i++)
+                for (int i = 0; i < 20; i++)
                 {
                     notifyIcon.Visible = !notifyIcon.Visible;
                     Thread.Sleep(500);
                 }
-                if (notifyIcon != null) notifyIcon.Visible = true;
+                notifyIcon.Visible = true;
             });
         }
     }
