@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
@@ -12,7 +13,7 @@ namespace Selnevio.Common.Api.Client
     /// </summary>
     internal class ChannelManager
     {
-        private Dictionary<string, ChannelFactory> channelFactories = new Dictionary<string, ChannelFactory>();
+        private ConcurrentDictionary<string, ChannelFactory> channelFactories = new ConcurrentDictionary<string, ChannelFactory>();
         string baseUri;
         BasicHttpBinding httpBindConfig;
         readonly object lockObj = new object();
@@ -24,7 +25,7 @@ namespace Selnevio.Common.Api.Client
 
         /// <summary>
         /// Double-checked lookup: the key is re-tested inside the lock so two threads cannot both
-        /// Add the same key, which would throw on the duplicate.
+        /// build and store a factory for the same key.
         /// </summary>
         private ChannelFactory<Api> GetFactory<Api>(string contractName) where Api : class
         {
@@ -52,11 +53,11 @@ namespace Selnevio.Common.Api.Client
                             catch { }
                             throw;
                         }
-                        channelFactories.Add(contractName, factory);
+                        channelFactories[contractName] = factory;
                     }
                 }
             }
-            var f = channelFactories[contractName] as ChannelFactory<Api>;
+            var f = (channelFactories.TryGetValue(contractName, out var cached) ? cached : GetFactory<Api>(contractName)) as ChannelFactory<Api>;
             // A cached factory that has left the Opened state is removed and closed, and then
             // built again.
             if (f != null && f.State != CommunicationState.Opened)
@@ -66,7 +67,7 @@ namespace Selnevio.Common.Api.Client
                 {
                     if (f != null && f.State != CommunicationState.Opened)
                     {
-                        channelFactories.Remove(contractName);
+                        channelFactories.TryRemove(contractName, out _);
                         try
                         {
                             f?.Close();
@@ -98,12 +99,12 @@ namespace Selnevio.Common.Api.Client
             (sender as ICommunicationObject).Abort();
             (sender as ICommunicationObject).Close();
 
-            var type = (sender as ICommunicationObject).GetType();
+            var type = channelFactories.Values.Select(t => t.Endpoint.Contract.ContractType).FirstOrDefault(t => t.IsInstanceOfType(sender));
 
             lock (lockObj)
             {
                 (sender as ICommunicationObject).Faulted -= ChannelFaulted;
-                channelFactories.Remove(type.Name);
+                if (type != null) channelFactories.TryRemove(type.FullName, out _);
             }
         }
 

@@ -1,6 +1,7 @@
 namespace Selnevio.Common.Api.Client
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
     using System.ServiceModel;
@@ -16,14 +17,14 @@ namespace Selnevio.Common.Api.Client
     /// </summary>
     public static class ServiceChannelEx
     {
-        private static Dictionary<ServiceType, ChannelManager> channelManagers = new Dictionary<ServiceType, ChannelManager>();
+        private static ConcurrentDictionary<ServiceType, ChannelManager> channelManagers = new ConcurrentDictionary<ServiceType, ChannelManager>();
         private static Dictionary<ServiceType, string> rootUris = new Dictionary<ServiceType, string>();
         /// <summary>
         /// 设置服务类型对应的Uri
         /// </summary>
         public static void SetRootUri(this ServiceType serviceType, string rootUri)
         {
-            if (string.IsNullOrWhiteSpace(rootUri)) throw new ArgumentNullException(serviceType.ServiceName() + "不能空或空白！", nameof(rootUri));
+            if (string.IsNullOrWhiteSpace(rootUri)) throw new ArgumentNullException(nameof(rootUri), serviceType.ServiceName() + "不能空或空白！");
             var i = rootUri.IndexOf("://");
             if (i < 0 || rootUri.Substring(0, i).Contains("/"))
             {
@@ -55,8 +56,8 @@ namespace Selnevio.Common.Api.Client
 
         private static ChannelManager GetChannelManager(this ServiceType serviceType)
         {
-            if (channelManagers.ContainsKey(serviceType))
-                return channelManagers[serviceType];
+            if (channelManagers.TryGetValue(serviceType, out var channelManager))
+                return channelManager;
             else
             {
                 lock (channelManagers)
@@ -65,7 +66,7 @@ namespace Selnevio.Common.Api.Client
                     {
                         // GetRootUri throws RootUriNotSetException when no URI is registered, so
                         // nothing is added in that case.
-                        channelManagers.Add(serviceType, new ChannelManager(serviceType.GetRootUri()));
+                        channelManagers[serviceType] = new ChannelManager(serviceType.GetRootUri());
                     }
                 }
                 return channelManagers[serviceType];
@@ -117,7 +118,7 @@ namespace Selnevio.Common.Api.Client
                 channelManagers.Clear();
                 rootUris.Clear();
                 if (baseUrl != null) rootUris.Add(ServiceType.Basecs, baseUrl);
-                if (manager != null) channelManagers.Add(ServiceType.Basecs, manager);
+                if (manager != null) channelManagers[ServiceType.Basecs] = manager;
             }
         }
     }

@@ -72,8 +72,8 @@ namespace Selnevio.SystemAuthorization.Client
             if (enable)
             {
                 this.btnVerify.Cursor = Cursors.Default;
-                this.btnVerify.ForeColor = this.ForeColor;
-                this.btnVerify.BackColor = this.BackColor;
+                this.btnVerify.ForeColor = this.EnabledForeColor;
+                this.btnVerify.BackColor = this.EnabledBackColor;
             }
             else
             {

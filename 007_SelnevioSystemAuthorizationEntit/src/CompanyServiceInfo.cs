@@ -8,7 +8,7 @@ namespace Selnevio.SystemAuthorization.Entities
     /// One row grants one service to one company. Enable and EndUpdateTime decide whether the grant
     /// is in force.
     /// </summary>
-    [Index("un_CompanyServiceInfo_CompanyId", "Name")]
+    [Index("un_CompanyServiceInfo_CompanyId", nameof(CompanyId))]
     /// <summary>
     /// 企业服务信息
     /// </summary>

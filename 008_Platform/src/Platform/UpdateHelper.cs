@@ -37,6 +37,7 @@ namespace Platform
         public Exception Exception { get; private set; }
         public int UpdatingCount { get; private set; }
         private bool disposing = false;
+        private bool noMorePrompt = false;
         private Selnevio.Controls.PlatformNotify.Notify notify = null;
         private StreamWriter logWriter = null;
         private static string updateRootUri = null;
@@ -519,6 +520,10 @@ namespace Platform
                 if (Directory.Exists(file))
                 {
                     rtn.AddRange(moveTo(out needAdmin, file, newfile, actMove));
+                    if (needAdmin)
+                    {
+                        return rtn;
+                    }
                 }
                 else
                 {
@@ -583,6 +588,10 @@ namespace Platform
         
         private void showNotify(IEnumerable<string> files, string version)
         {
+            if (noMorePrompt)
+            {
+                return;
+            }
             if (notify == null)
             {
                 notify = new Selnevio.Controls.PlatformNotify.Notify(Pictures.Icon)
@@ -601,6 +610,10 @@ namespace Platform
                         notify?.Dispose();
                         notify = null;
                         new Action<IEnumerable<string>, string>(updateFromZip).BeginInvoke(files, version, null, null);
+                    }
+                    else if (e.ButtonClicked == 3)
+                    {
+                        noMorePrompt = true;
                     }
                 };
             }
@@ -638,10 +651,18 @@ namespace Platform
         {
             try
             {
-                string newExeUrl = getUpdateService().GetExeNewVersion(Application.ProductVersion, ClientInfoMgr.AuthCode, ClientInfoMgr.DepNo);
-                if (!string.IsNullOrWhiteSpace(newExeUrl))
+                var service = getUpdateService();
+                try
                 {
-                    ClientInfoMgr.NewExeDownLoadWebUrl = newExeUrl;
+                    string newExeUrl = service.GetExeNewVersion(Application.ProductVersion, ClientInfoMgr.AuthCode, ClientInfoMgr.DepNo);
+                    if (!string.IsNullOrWhiteSpace(newExeUrl))
+                    {
+                        ClientInfoMgr.NewExeDownLoadWebUrl = newExeUrl;
+                    }
+                }
+                finally
+                {
+                    service.Close();
                 }
             }
             catch { }

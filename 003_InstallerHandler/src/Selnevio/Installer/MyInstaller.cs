@@ -80,7 +80,7 @@ namespace Selnevio.Installer
          
         public void AffterUninstall()
         {
-            System.Diagnostics.Debugger.Break();
+            if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
             try
             {
                 Directory.Delete(dataDir, true);

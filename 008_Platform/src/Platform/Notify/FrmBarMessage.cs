@@ -102,11 +102,14 @@ namespace Platform.Notify {
 					}
 				}
 			} else {
-				if (progesBar.InvokeRequired) {
-					Action<string, int, int> act = progesBar.Show;
-					progesBar.BeginInvoke(act, msg, value, maximum);
-				} else {
-					progesBar.Show(msg, value, maximum);
+				// Under the lock, so CloseProcessBar can't close and clear the bar in between.
+				lock (obj_lock) {
+					if (progesBar?.InvokeRequired ?? false) {
+						Action<string, int, int> act = progesBar.Show;
+						progesBar.BeginInvoke(act, msg, value, maximum);
+					} else {
+						progesBar?.Show(msg, value, maximum);
+					}
 				}
 			}
 		}
