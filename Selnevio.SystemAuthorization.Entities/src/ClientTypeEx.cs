@@ -13,11 +13,11 @@ namespace Selnevio.SystemAuthorization.Entities
         /// <summary>
         /// 客户端名称（中文）
         /// </summary>
-        /// <param name="serviceType"></param>
+        /// <param name="clientType"></param>
         /// <returns></returns>
-        public static string ClientName(this ClientType serviceType)
+        public static string ClientName(this ClientType clientType)
         {
-            switch (serviceType)
+            switch (clientType)
             {
                 case ClientType.WinForm:
                     return "WinForm客户端";
@@ -28,7 +28,7 @@ namespace Selnevio.SystemAuthorization.Entities
                 default:
                     // Unlisted enum values still get a name, with the raw value appended so they
                     // can be told apart.
-                    return "未知客户端" + serviceType.ToString();
+                    return "未知客户端" + clientType.ToString();
             }
         }
 

@@ -34,7 +34,7 @@ namespace Selnevio.SystemAuthorization.Entities
         /// <summary>
         ///服务类型
         /// </summary>
-        public Common.Api.Client.ServiceType ServiceType { get; set; }
+        public ServiceType ServiceType { get; set; }
         /// <summary>
         /// 服务名称
         /// </summary>

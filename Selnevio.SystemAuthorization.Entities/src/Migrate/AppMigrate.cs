@@ -44,9 +44,9 @@ namespace Selnevio.SystemAuthorization.Entities.Migrate
         {
             // Same pattern as for clients, except ServiceType.None is never stored.
             var cache = freeSql.Select<AppService>().ToList(o => o.ServiceType);
-            var noMigrates = Enum.GetValues(typeof(Common.Api.Client.ServiceType))
-                                .Cast<Common.Api.Client.ServiceType>()
-                                .Where(o => o != Common.Api.Client.ServiceType.None)
+            var noMigrates = Enum.GetValues(typeof(ServiceType))
+                                .Cast<ServiceType>()
+                                .Where(o => o != ServiceType.None)
                                 .Except(cache).ToArray();
             if (noMigrates.Length > 0)
             {
@@ -61,7 +61,7 @@ namespace Selnevio.SystemAuthorization.Entities.Migrate
         /// Compares rows by their two key fields only. This lets default pairs be matched against
         /// rows loaded from the database, which are different object instances.
         /// </summary>
-        class csEq : IEqualityComparer<ClientService>
+        class ClientServiceComparer : IEqualityComparer<ClientService>
         {
             public bool Equals(ClientService x, ClientService y)
             {
@@ -82,18 +82,18 @@ namespace Selnevio.SystemAuthorization.Entities.Migrate
         {
             var dSets = new List<ClientService>()
             {
-                new ClientService(){ClientType=ClientType.App ,  ServiceType=Common.Api.Client.ServiceType.Server_App},
-                new ClientService(){ClientType=ClientType.App ,  ServiceType=Common.Api.Client.ServiceType.Server_Task},
-                new ClientService(){ClientType=ClientType.App ,  ServiceType=Common.Api.Client.ServiceType.Server_Pms_WebApi},
+                new ClientService(){ClientType=ClientType.App ,  ServiceType=ServiceType.Server_App},
+                new ClientService(){ClientType=ClientType.App ,  ServiceType=ServiceType.Server_Task},
+                new ClientService(){ClientType=ClientType.App ,  ServiceType=ServiceType.Server_Pms_WebApi},
 
-                new ClientService(){ClientType=ClientType.WinForm ,  ServiceType=Common.Api.Client.ServiceType.AnqiaoDesktop},
-                new ClientService(){ClientType=ClientType.WinForm ,  ServiceType=Common.Api.Client.ServiceType.Server_Task},
-                new ClientService(){ClientType=ClientType.WinForm ,  ServiceType=Common.Api.Client.ServiceType.Server_Pms_WebApi},
+                new ClientService(){ClientType=ClientType.WinForm ,  ServiceType=ServiceType.AnqiaoDesktop},
+                new ClientService(){ClientType=ClientType.WinForm ,  ServiceType=ServiceType.Server_Task},
+                new ClientService(){ClientType=ClientType.WinForm ,  ServiceType=ServiceType.Server_Pms_WebApi},
             };
             var cache = freeSql.Select<ClientService>().ToList();
             // Only default pairs that are not yet stored are inserted. Pairs that already exist
             // are never removed, so the unique index is not violated on a rerun.
-            var noMigrates = dSets.Except(cache , new csEq()).ToArray();
+            var noMigrates = dSets.Except(cache , new ClientServiceComparer()).ToArray();
              
             if (noMigrates.Length > 0)
             {
