@@ -212,7 +212,7 @@ namespace Selnevio.SystemAuthorization.Client
             try
             {
                 string deviceId = getDeviceId();
-                IAuthorization vapi = Selnevio.Common.Api.Client.ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
+                IAuthorization vapi = ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
                 using (vapi as IDisposable)
                 {
                     rlt = vapi.GetAppClientAuthInfo(deviceId, ClientType.App);
@@ -245,7 +245,7 @@ namespace Selnevio.SystemAuthorization.Client
         /// <returns></returns>
         public static bool ChangeAuthToTest()
         {
-            IAuthorization vapi = Selnevio.Common.Api.Client.ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
+            IAuthorization vapi = ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
             Dictionary<int, string> rlt = null;
             string authCode;
             using (vapi as IDisposable)
@@ -271,7 +271,7 @@ namespace Selnevio.SystemAuthorization.Client
                     }
                     catch { }
                 }
-                Selnevio.Common.Api.Client.ServiceChannelEx.Close(vapi);
+                ServiceChannelEx.Close(vapi);
             }
             if (rlt == null || rlt.Count == 0)
             {
@@ -364,7 +364,7 @@ namespace Selnevio.SystemAuthorization.Client
         static Dictionary<int, string> getAndVerifyAuthCode(string authCode)
         {
 
-            IAuthorization vapi = Selnevio.Common.Api.Client.ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
+            IAuthorization vapi = ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
             Dictionary<int, string> rlt = null;
             using (vapi as IDisposable)
             {
@@ -391,7 +391,7 @@ namespace Selnevio.SystemAuthorization.Client
                     try { LogMgr.Get().Error(ex); } catch { }
                     return null;
                 }
-                Selnevio.Common.Api.Client.ServiceChannelEx.Close(vapi);
+                ServiceChannelEx.Close(vapi);
             }
             if (rlt == null || rlt.Count == 0)
             {
@@ -436,7 +436,7 @@ namespace Selnevio.SystemAuthorization.Client
             {
                 try
                 {
-                    IAuthorization vapi = Selnevio.Common.Api.Client.ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
+                    IAuthorization vapi = ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
                     using (vapi as IDisposable)
                     {
                         vapi.SetAppClientAuthInfo(deviceId, clientInfo.AuthCode, depNo, loginAccount, ClientType.App);
@@ -503,7 +503,7 @@ namespace Selnevio.SystemAuthorization.Client
 
         static bool updateCmpByAccount(ClientInfo old, string account, string deviceId, bool needSelectByHandle = true)
         {
-            IAuthorization vapi = Selnevio.Common.Api.Client.ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
+            IAuthorization vapi = ServiceChannelEx.GetApi<IAuthorization>(ServiceType.Basics);
             List<CompanyDepInfo> rlt = null;
             using (vapi as IDisposable)
             {

@@ -89,7 +89,7 @@ namespace Selnevio.SystemAuthorization.Client
             var authCode = this.txtCode?.Text?.Trim();
             // A blank or whitespace-only entry selects the public service; changeInfo maps
             // "public" back to an empty box.
-            if (string.IsNullOrWhiteSpace(authCode)) authCode = "public";
+            if (string.IsNullOrWhiteSpace(authCode)) authCode = ClientInfoMgr.PublicAuthCode;
             var proxy = ServiceChannelEx.GetApi<IAuthorization>();
             Dictionary<int, string> roots;
             try
@@ -110,7 +110,7 @@ namespace Selnevio.SystemAuthorization.Client
             // A null or empty map means the code was rejected.
             if (roots == null || roots.Count == 0)
             {
-                MessageBox.Show(this, (authCode == "public") ? "公有服务无效！" : "公司账号无效！");
+                MessageBox.Show(this, (authCode == ClientInfoMgr.PublicAuthCode) ? "公有服务无效！" : "公司账号无效！");
                 return;
             }
 
@@ -125,7 +125,7 @@ namespace Selnevio.SystemAuthorization.Client
 
         private void changeInfo()
         {
-            if (ClientInfo.AuthCode == "public")
+            if (ClientInfo.AuthCode == ClientInfoMgr.PublicAuthCode)
             {
                 this.txtCode.Text = "";
                 lastIsPrivate = false;
