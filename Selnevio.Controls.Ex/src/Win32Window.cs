@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Diagnostics;
 using System.ComponentModel;
 using System.Threading;
 
@@ -11,8 +10,6 @@ namespace Selnevio.Controls.Ex
     /// </summary>
     public class Win32Window
     {
-        private static MessageBoxOptions defaultButton;
-
         /// <summary>
         /// 尝试获取栈顶窗口。先获取标题栏模态窗口，再获取主窗体。
         /// </summary>
@@ -25,11 +22,6 @@ namespace Selnevio.Controls.Ex
             IWin32Window visibleForm = null;
             IWin32Window minimizedForm = null;
             IWin32Window firstForm = null;
-
-            try
-            { Process.GetCurrentProcess(); }
-            catch
-            { }
 
             // Walks from the most recently opened form backwards, so later forms win each
             // category.
