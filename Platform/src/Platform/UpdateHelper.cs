@@ -252,7 +252,7 @@ namespace Platform
                     {
                         return;
                     }
-                    newVer = ver.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    newVer = ver.ToLocalTime().ToString(IUpdate.ComData.DateTimeFormat);
                 }
                 if (!string.IsNullOrWhiteSpace(EXEfileVer) && !string.IsNullOrWhiteSpace(EXEfile) && File.Exists(EXEfile))
                 {
@@ -844,7 +844,7 @@ namespace Platform
                 ToolStripItem[] items = null;
                 try
                 {
-                    items = cms.Items?.Cast<ToolStripItem>()?.ToArray() ?? null;
+                    items = cms.Items?.Cast<ToolStripItem>().ToArray();
                 }
                 catch { }
 

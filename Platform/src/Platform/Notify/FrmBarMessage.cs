@@ -65,7 +65,7 @@ namespace Platform.Notify {
 				maximum = value;
 			}
 			if (progesBar == null) {
-				System.Windows.Forms.Form pForm = null;
+				Form pForm = null;
 				// This runs under the lock, so only one caller creates the bar and gets true back.
 				Func<bool> func = () => {
 					lock (obj_lock) {
