@@ -25,16 +25,16 @@ namespace Selnevio.Installer
                      new ResolveEventHandler(CurrentDomain_AssemblyResolve);
         }
 
-        private static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
 
             if (args.RequestingAssembly == null)
             {
                 try
                 {
-                    AssemblyName _assemblyName = new AssemblyName(args.Name);
+                    AssemblyName assemblyName = new AssemblyName(args.Name);
                     DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
-                    FileInfo[] fs = dir.GetFiles(_assemblyName.Name + ".dll", SearchOption.AllDirectories);
+                    FileInfo[] fs = dir.GetFiles(assemblyName.Name + ".dll", SearchOption.AllDirectories);
                     if (fs == null)
                         return null;
                     FileInfo fi = null;
@@ -47,7 +47,7 @@ namespace Selnevio.Installer
                     if (fi != null)
                     {
 
-                        return System.Reflection.Assembly.LoadFile(fi.FullName);
+                        return Assembly.LoadFile(fi.FullName);
                     }
                 }
                 catch
@@ -80,7 +80,7 @@ namespace Selnevio.Installer
          
         public void AffterUninstall()
         {
-            if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
+            if (Debugger.IsAttached) Debugger.Break();
             try
             {
                 Directory.Delete(dataDir, true);
