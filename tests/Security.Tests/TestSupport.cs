@@ -24,6 +24,10 @@ namespace Security.Tests
         {
             // The product's data folder (LiteDB client info, update ini) goes to a folder of the tests.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewDir());
+            // Under Mono a synchronous WCF call made on a thread that has the Windows Forms
+            // synchronisation context (as the authorisation form's click handler makes) now and then
+            // waits for that same thread forever; the tests' window threads run without one.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
         }
 
         public static string NewDir()
