@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Jobs 11-12: service roots and WCF channels.</summary>
+    /// <summary>Service roots and WCF channels.</summary>
     public class ApiClientTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Jobs 1 and 6-10: the licence check and the stored client info. Granted answers come
+    /// <summary>The licence check and the stored client info. Granted answers come
     /// from the tests' own licence service, never from the stand-in.</summary>
     public class AuthorizationClientTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Jobs 13-14: borderless forms and the top window.</summary>
+    /// <summary>Borderless forms and the top window.</summary>
     public class ControlsTests
     {
         static void Raise(Control control, string method, EventArgs e) =>

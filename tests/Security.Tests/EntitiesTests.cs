@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Jobs 17-19: the licence server's entities and the service addresses.</summary>
+    /// <summary>The licence server's entities and the service addresses.</summary>
     public class EntitiesTests
     {
         [Fact]

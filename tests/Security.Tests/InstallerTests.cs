@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Jobs 15-16: the installer class, hosted by Mono's installutil.</summary>
+    /// <summary>The installer class, hosted by Mono's installutil.</summary>
     public class InstallerTests
     {
         static void InstallUtil(string dir, string dataHome, string options)

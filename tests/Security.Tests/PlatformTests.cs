@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Jobs 2-5: Platform's updates, tray menu and progress window, begun behind the licence check
+    /// <summary>Platform's updates, tray menu and progress window, begun behind the licence check
     /// (no client info is needed by UpdateHelper), against the update stand-in the test hosts itself.</summary>
     public class PlatformTests : IDisposable
     {

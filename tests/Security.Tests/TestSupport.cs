@@ -10,7 +10,7 @@ using Selnevio.SystemAuthorization.Api;
 using Selnevio.SystemAuthorization.Entities;
 using Xunit;
 
-// The jobs share static state (service roots, the stored client info, open forms): one test at a time.
+// The tests share static state (service roots, the stored client info, open forms): one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Security.Tests
